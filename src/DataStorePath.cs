@@ -8,7 +8,7 @@ public class DataStorePath
     /// Matches "[store] some/path" or a bare "[store]"; the path group is optional, so "[ds1]"
     /// yields DataStore "ds1" and an empty RelativePath.
     /// </summary>
-    private const string DataStorePathRegex = @"^\[(?<datastore>[^\]]+)\]( (?<path>.+))?$";
+    private const string DataStorePathRegex = @"^\[(?<datastore>[^\]]+)\]( (?<path>.*))?$";
     public string DataStore { get; set; }
     public string RelativePath { get; set; }
 
