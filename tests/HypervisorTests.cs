@@ -157,5 +157,5 @@ public class HypervisorTests : IProgress<IProgressInfo>
 		return Join(devices.Prepend($"{((HostSystem)server.GetView(machine.Runtime.Host, null)).Name} {machine.Config.Hardware.NumCPU}/{machine.Config.Hardware.MemoryMB}"));
 	}
 
-	public void Report(IProgressInfo value) => messages.Add(value.Message);
+	void IProgress<IProgressInfo>.Report(IProgressInfo value) => messages.Add(value.Message);
 }

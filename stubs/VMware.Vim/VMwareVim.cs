@@ -1,5 +1,4 @@
-// Stand-in for the managed and data objects of VMware's vSphere client library (VMware.Vim), with only what
-// this project calls: the views act at once on the in-memory inventory of VimClientImpl.cs.
+// Stand-in for the managed and data objects of VMware's VMware.Vim library, with only what this project calls.
 namespace VMware.Vim;
 
 public class ViewBase { internal Inventory Inventory; public ManagedObjectReference MoRef; }

@@ -35,21 +35,16 @@ public class VimClientImpl
 
 internal record MachineData(string Name, string Host, int Cpu, int MemoryMb, bool PoweredOn, string IpAddress, string Disk, bool Template);
 
-internal class Inventory
+internal record Inventory(string User, string Password, string InstanceUuid, bool CertificateTrusted, Dictionary<string, Dictionary<string, string[]>> Datacenters,
+	List<string> Datastores, List<string> Files, Dictionary<string, int> Networks, List<MachineData> VirtualMachines)
 {
-	public string User, Password, InstanceUuid;
-	public bool CertificateTrusted;
-	public Dictionary<string, Dictionary<string, string[]>> Datacenters;
-	public List<string> Datastores, Files;
-	public Dictionary<string, int> Networks;
-	public List<MachineData> VirtualMachines;
 	internal readonly List<ViewBase> Views = new();
 	private int count;
 
 	internal static Inventory Load()
 	{
 		var file = Environment.GetEnvironmentVariable("VIM_INVENTORY") ?? Path.Combine(AppContext.BaseDirectory, "inventory.json");
-		var inventory = JsonSerializer.Deserialize<Inventory>(File.ReadAllText(file), new JsonSerializerOptions { IncludeFields = true });
+		var inventory = JsonSerializer.Deserialize<Inventory>(File.ReadAllText(file));
 		var browser = inventory.Add(new HostDatastoreBrowser());
 		inventory.Add(new VirtualDiskManager());
 		var portgroups = inventory.Networks.Select(network => new HostPortGroup { Spec = new() { Name = network.Key, VlanId = network.Value } }).ToArray();
