@@ -85,6 +85,7 @@ public class VirtualDiskManager : ViewBase
 
 	public void CopyVirtualDisk(string sourceName, ManagedObjectReference sourceDatacenter, string destName, ManagedObjectReference destDatacenter, object destSpec, bool? force)
 	{
+		if (!Inventory.Files.Contains(sourceName)) throw new FileNotFoundException(sourceName);
 		Inventory.Files.Add(destName);
 	}
 }
