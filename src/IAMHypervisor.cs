@@ -14,7 +14,7 @@ public interface IAMHypervisor
     ///     VI Server connection.
     /// </summary>
     /// <param name="serverUri">Url to VSphere SDK API</param>
-    /// <param name="user">Username in the form WINDOWSDOMAIM\USER</param>
+    /// <param name="user">Username in the form WINDOWSDOMAIN\USER</param>
     /// <param name="password">Password</param>
     /// <param name="ignoreCertificateErrors">Boolean flag whether to ignore SSL cert. errors</param>
     void Connect(Uri serverUri, string user, string password, bool ignoreCertificateErrors);
@@ -23,7 +23,7 @@ public interface IAMHypervisor
     ///     VI Server connection
     /// </summary>
     /// <param name="serverUri">Url to VSphere SDK API</param>
-    /// <param name="user">Username in the form WINDOWSDOMAIM\USER</param>
+    /// <param name="user">Username in the form WINDOWSDOMAIN\USER</param>
     /// <param name="password">Password</param>
     void Connect(Uri serverUri, string user, string password);
 
@@ -31,7 +31,7 @@ public interface IAMHypervisor
     ///     VI Server connection
     /// </summary>
     /// <param name="serverUri">Url to VSphere SDK API</param>
-    /// <param name="user">Username in the form WINDOWSDOMAIM\USER</param>
+    /// <param name="user">Username in the form WINDOWSDOMAIN\USER</param>
     /// <param name="password">Password</param>
     Task Connect(Uri serverUri, string user, string password, IProgress<IProgressInfo> progress);
     /// <summary>
