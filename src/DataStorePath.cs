@@ -24,12 +24,12 @@ public class DataStorePath
     public void ParseDataStorePath(string path)
     {
         // Regex.Match throws ArgumentNullException when path is null.
-        var directoryNameMatch = new Regex(DataStorePathRegex).Match(path);
+        var dataStorePathMatch = new Regex(DataStorePathRegex).Match(path);
 
-        if (directoryNameMatch.Success)
+        if (dataStorePathMatch.Success)
         {
-            DataStore = directoryNameMatch.Groups["datastore"].Value;
-            RelativePath = directoryNameMatch.Groups["path"].Value;
+            DataStore = dataStorePathMatch.Groups["datastore"].Value;
+            RelativePath = dataStorePathMatch.Groups["path"].Value;
         }
     }
 
